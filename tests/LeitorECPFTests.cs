@@ -21,6 +21,10 @@ namespace Security.Tests
         {
             NovoCertificado(Loja, "/C=BR/O=ICP-Brasil/OU=e-CPF A3/CN=SEM CHAVE:98765432100", false);
             NovoCertificado(Loja, "/C=BR/O=Outra AC/CN=OUTRO:11122233344", false);
+            // The e-CPF with its key is also a trusted root, so that the signatures it makes pass the chain check.
+            var raiz = Path.Combine(Loja, "raiz.cer");
+            File.WriteAllBytes(raiz, ComChave.RawData);
+            Processo.Executar("certmgr", "-add -c Trust " + raiz, "XDG_CONFIG_HOME", Loja);
             // Mono reads the user's store path once a process: this one and the programs it starts share Loja.
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Loja);
         }
@@ -119,7 +123,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void AssinaturaConfereSoComOsMesmosDados()
+        public void AssinaturaConfereSoComOsMesmosDadosEUmCertificadoConfiavel()
         {
             var ecpf = new ECPF(ComChave);
             var assinatura = ecpf.Assina(Encoding.UTF8.GetBytes("dados"));
@@ -127,6 +131,10 @@ namespace Security.Tests
             ecpf.ConferirAssinatura(assinatura, Encoding.UTF8.GetBytes("dados"));
             Assert.ThrowsAny<CryptographicException>(() =>
                 ecpf.ConferirAssinatura(assinatura, Encoding.UTF8.GetBytes("outros")));
+            var naoConfiavel = new ECPF(NovoCertificado(NovaLoja(), "/OU=e-CPF A1/CN=OUTRO:11122233344", true));
+            Assert.ThrowsAny<CryptographicException>(() =>
+                naoConfiavel.ConferirAssinatura(naoConfiavel.Assina(Encoding.UTF8.GetBytes("dados")),
+                    Encoding.UTF8.GetBytes("dados")));
         }
     }
 }

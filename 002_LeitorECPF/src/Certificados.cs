@@ -11,11 +11,13 @@ namespace LeitorECPF
         private static IEnumerable<X509Certificate2> EncontraCertificado
             (StoreLocation storeloc, Func<X509Certificate2, bool> fcomparacao)
         {
-            var store = new X509Store(storeloc);
-            store.Open(OpenFlags.OpenExistingOnly);
-            // ToList forces the filter to run now, while the store is still open; a lazy query
-            // would read the store after return.
-            return store.Certificates.Cast<X509Certificate2>().Where(fcomparacao).ToList();
+            using (var store = new X509Store(storeloc))
+            {
+                store.Open(OpenFlags.OpenExistingOnly);
+                // ToList forces the filter to run now, while the store is still open; a lazy query
+                // would read the store after return.
+                return store.Certificates.Cast<X509Certificate2>().Where(fcomparacao).ToList();
+            }
         }
 
         public static List<X509Certificate2> PesquisaCertificados
@@ -45,9 +47,9 @@ namespace LeitorECPF
         {
             var signedCms = new SignedCms(new ContentInfo(dados), true);
             signedCms.Decode(assinatura);
-            // Passing true checks only the signature value, not the certificate chain or its
-            // validity dates.
-            signedCms.CheckSignature(true);
+            // Passing false checks the signature value, the certificate chain and its validity
+            // dates.
+            signedCms.CheckSignature(false);
         }
     }
 
