@@ -44,7 +44,7 @@ namespace LeitorDeBiometria
                     Thread.Sleep(1000);
                     contador++;
                     // Gives up after twenty one-second polls, about twenty seconds, though capture
-                    // was started with a one-hour window.
+                    // was started with a one-hour window; finally stops it either way.
                     if (contador == 20)
                     {
                         return "Não foi possível ler a biometria";
@@ -57,6 +57,11 @@ namespace LeitorDeBiometria
                 // Any failure is returned as its message text, so callers cannot tell an error
                 // from Base64 output.
                 return ex.Message;
+            }
+            finally
+            {
+                LeitorBiometria.EventoImpressaoDigitalCapturada -= RealizarLeituraBiometria;
+                LeitorBiometria.PararCaptura();
             }
         }
         public string ProcessarBase64 (Image img)
