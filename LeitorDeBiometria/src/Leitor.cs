@@ -73,20 +73,17 @@ namespace LeitorDeBiometria
         public void RealizarLeituraBiometria(Bitmap imagemDedo)
         {
             ImageConverter converter = new ImageConverter();
-            byte[] b = (byte[])converter.ConvertTo(imagemDedo, typeof(byte[]));
-
-            Captura = Convert.ToBase64String(b);
+            Captura = Convert.ToBase64String((byte[])converter.ConvertTo(imagemDedo, typeof(byte[])));
         }
         public string TestarLeitor()
         {
-            var existeLeitor = LeitorBiometria.ExisteLeitorConectado();
-            if (!existeLeitor)
+            if (!LeitorBiometria.ExisteLeitorConectado())
             {
                 return "Não foi possível localizar o leitor biométrico";
             }
             else
             {
-                return this.LeitorBiometria.ModeloLeitor;
+                return LeitorBiometria.ModeloLeitor;
             }
         }
 
