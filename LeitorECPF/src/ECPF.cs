@@ -19,7 +19,7 @@ namespace LeitorECPF
                 // The pattern expects the CN as "name:11 characters," and captures the part before
                 // the colon; the greedy ".*" binds to the last colon followed by 11 characters and
                 // a comma.
-                return EncontraValor(new Regex("CN=(.*):.{11},".ToUpper()),
+                return EncontraValor(new Regex("CN=(.*):.{11},"),
                     Certificado.Subject);
             }
         }
@@ -30,7 +30,7 @@ namespace LeitorECPF
             {
                 // Captures exactly the 11 characters between that colon and the comma, e.g.
                 // "CN=JOSE SILVA:12345678901," gives "12345678901".
-                return EncontraValor(new Regex("CN=.*:(.{11}),".ToUpper()),
+                return EncontraValor(new Regex("CN=.*:(.{11}),"),
                     Certificado.Subject);
             }
         }

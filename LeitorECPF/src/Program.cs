@@ -8,7 +8,7 @@ namespace LeitorECPF
     {
         private static void Main(string[] args)
         {
-            System.Console.OutputEncoding = System.Text.Encoding.UTF8;
+            Console.OutputEncoding = Encoding.UTF8;
 
             var resposta = string.Empty;
             var ecpfDisponiveis = ECPF.ListaECPFInstalados();
@@ -60,7 +60,7 @@ namespace LeitorECPF
                     }
                 }
             }
-            System.Console.WriteLine(resposta);
+            Console.WriteLine(resposta);
         }
 
         static private bool ConfereSeEhTeste(string[] args)
