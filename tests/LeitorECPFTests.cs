@@ -47,8 +47,12 @@ namespace Security.Tests
             Processo.Executar("openssl", string.Format(comChave
                 ? "pkcs12 -export -legacy -in {0}.pem -inkey {0}.key -out {1} -passout pass:x"
                 : "x509 -in {0}.pem -outform DER -out {1}", arquivo, certificado));
+            var resultado = new X509Certificate2(certificado, "x");
+            // Mono's store cannot sign with a private key whose exponent starts with a zero byte: such a key is made again.
+            if (comChave && ((RSA)resultado.PrivateKey).ExportParameters(true).D[0] == 0)
+                return NovoCertificado(loja, titular, true);
             Processo.Executar("certmgr", "-add -c -p x My " + certificado, "XDG_CONFIG_HOME", loja);
-            return new X509Certificate2(certificado, "x");
+            return resultado;
         }
 
         private static string Executar(string argumentos, string loja = null)
